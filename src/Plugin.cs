@@ -43,6 +43,30 @@ namespace BeeKeeper
 
         private static Skill _beeKeeper = null!;
 
+        private void Awake()
+        {
+            _serverConfigLocked = config("1 - General", "Lock Configuration", On, new ConfigDescription("If on, only server admins can change the configuration."));
+            _configSync.AddLockingConfigEntry(_serverConfigLocked);
+
+            _productionSpeed = config("2 - Beehive", "Production Speed", 1200f, new ConfigDescription("Seconds a hive takes to make one honey at skill 0."));
+            _productionTimeFactor = config("2 - Beehive", "Production Time Factor", 600f, new ConfigDescription("Seconds taken off the production speed at skill 100."));
+            _maxHoney = config("2 - Beehive", "Max Honey", 4, new ConfigDescription("Honey a hive holds."));
+            _queenBeeDropChance = config("2 - Beehive", "Queen Bee Drop Chance", 5f, new ConfigDescription("Percent chance of a queen bee when harvesting a full hive.", new AcceptableValueRange<float>(0f, 100f), new ConfigurationManagerAttributes { ShowRangeAsPercent = true }));
+
+            _expGainFactor = config("3 - Skill", "Skill Experience Gain Factor", 1f, new ConfigDescription("Factor on the Bee Keeping experience gained."));
+            _expLoss = config("3 - Skill", "Skill Experience Loss", 5, new ConfigDescription("Percent of the Bee Keeping level lost on death.", new AcceptableValueRange<int>(0, 100)));
+            _interactDelayTime = config("3 - Skill", "Interact Delay Time", 10f, new ConfigDescription("Seconds between skill gains from checking a hive."));
+            _showProductionLevel = config("3 - Skill", "Show Production Level", 25, new ConfigDescription("Skill level from which the hover text shows the honey count and time left; 0 hides them.", new AcceptableValueRange<int>(0, 100)));
+            _displayExpGain = config("3 - Skill", "Display Experience Gain", Off, new ConfigDescription("Shows the Bee Keeping progress on each gain."), false);
+
+            _beeKeeper = new Skill("Bee Keeping", "beekeeper.png") { SkillGainFactor = _expGainFactor.Value, SkillLoss = _expLoss.Value };
+            _expGainFactor.SettingChanged += (_, _) => _beeKeeper.SkillGainFactor = _expGainFactor.Value;
+            _expLoss.SettingChanged += (_, _) => _beeKeeper.SkillLoss = _expLoss.Value;
+
+            _harmony.PatchAll(typeof(Plugin).Assembly);
+            ConfigWatcher();
+        }
+
         #region Config Options
         // Bind a config option.
         private ConfigEntry<T> config<T>(string group, string name, T value, ConfigDescription description, bool synchronizedConfig = true)

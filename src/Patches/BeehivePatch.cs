@@ -17,6 +17,10 @@ public class BeehivePatch
     private static readonly FieldInfo secPerUnit = AccessTools.Field(typeof(Beehive), "m_secPerUnit");
     private static readonly MethodInfo getSecPerUnit = AccessTools.Method(typeof(BeehivePatch), nameof(GetSecPerUnit));
 
+    [HarmonyPostfix]
+    [HarmonyPatch(typeof(Beehive), nameof(Beehive.Awake))]
+    private static void Awake_Postfix(Beehive __instance) => __instance.m_maxHoney = Plugin._maxHoney.Value;
+
     #region Prefix
 
     [HarmonyPrefix]

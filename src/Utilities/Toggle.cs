@@ -1,0 +1,8 @@
+namespace BeeKeeper.Utilities
+{
+    public enum Toggle
+    {
+        Off,
+        On
+    }
+}
