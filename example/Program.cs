@@ -1,6 +1,5 @@
 // The example host: plays the loader and the game around the plug-in, driven by commands on standard input.
 using System;
-using System.Globalization;
 using System.Linq;
 using BeeKeeper;
 using BepInEx;
@@ -26,7 +25,7 @@ for (string line; (line = Console.ReadLine()) != null;)
     string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
     switch (words.FirstOrDefault())
     {
-        case "wait" when words.Length > 1 && float.TryParse(words[1], CultureInfo.InvariantCulture, out float seconds):
+        case "wait" when words.Length > 1 && float.TryParse(words[1], out float seconds):
             Time.time += seconds;
             hive.UpdateBees();
             player.Update();

@@ -25,7 +25,7 @@ namespace BepInEx
 
     public static class Paths
     {
-        public static string ConfigPath { get; set; } = "config";
+        public static string ConfigPath = "config";
     }
 
     public static class ThreadingHelper
@@ -145,6 +145,6 @@ namespace BepInEx.Logging
         public void LogInfo(object data) => Log("Info", data);
         public void LogWarning(object data) => Log("Warning", data);
         public void LogError(object data) => Log("Error", data);
-        private void Log(string level, object data) => Console.WriteLine($"[{level,-7}:{sourceName,10}] {data}");
+        private void Log(string level, object data) => Console.WriteLine($"[{level}: {sourceName}] {data}");
     }
 }

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 public class Character : MonoBehaviour
 {
@@ -14,9 +13,7 @@ public class Character : MonoBehaviour
     public virtual void RaiseSkill(Skills.SkillType skill, float value = 1f) { }
 }
 
-public class Humanoid : Character
-{
-}
+public class Humanoid : Character { }
 
 public class Player : Humanoid
 {
@@ -107,8 +104,7 @@ public static class StringExtensionMethods
 
 public class Beehive : MonoBehaviour
 {
-    public string m_name = "Beehive", m_extractText = "Extract honey", m_checkText = "Check the bees", m_areaText = "The bees don't like this biome",
-        m_freespaceText = "The bees need more space", m_sleepText = "The bees are asleep", m_happyText = "The bees are happy";
+    public string m_name = "Beehive", m_extractText = "Extract", m_checkText = "Check", m_areaText = "Wrong biome", m_freespaceText = "No space", m_sleepText = "Asleep", m_happyText = "Happy";
     public bool m_effectOnlyInDaylight = true;
     public float m_secPerUnit = 1200f;
     public int m_maxHoney = 4;
@@ -150,25 +146,19 @@ public class PrivateArea : MonoBehaviour
     public float m_radius = 10f;
     public bool m_permitted;
 
-    public static bool CheckAccess(Vector3 point, float radius = 0f, bool flash = true, bool wardCheck = false) =>
-        !Object.FindObjectsOfType<PrivateArea>().Any(area => !area.m_permitted && area.Covers(point, radius));
-
-    private bool Covers(Vector3 point, float radius)
-    {
-        float x = transform.position.x - point.x, z = transform.position.z - point.z;
-        return Math.Sqrt(x * x + z * z) <= m_radius + radius;
-    }
+    public static bool CheckAccess(Vector3 point, float radius = 0f, bool flash = true, bool wardCheck = false) => !FindObjectsOfType<PrivateArea>().Any(area =>
+        !area.m_permitted && Math.Pow(area.transform.position.x - point.x, 2) + Math.Pow(area.transform.position.z - point.z, 2) <= Math.Pow(area.m_radius + radius, 2));
 }
 
 public class Localization
 {
-    public static Localization instance { get; } = new();
+    public static Localization instance = new();
     public string Localize(string text) => text;
 }
 
 public class ObjectDB
 {
-    public static ObjectDB instance { get; } = new();
+    public static ObjectDB instance = new();
     public List<GameObject> m_items = new();
     public GameObject GetItemPrefab(string name) => m_items.Find(item => item.name == name);
 }
@@ -194,13 +184,13 @@ public class ItemDrop : MonoBehaviour
 
 public class Game
 {
-    public static Game instance { get; } = new();
+    public static Game instance = new();
     public int ScaleDrops(ItemDrop.ItemData drop, int amount) => amount;
 }
 
 public class EnvMan
 {
-    public static EnvMan instance { get; } = new();
+    public static EnvMan instance = new();
     public bool m_night, m_wrongBiome, m_crowded;
     public bool IsDaylight() => !m_night;
 }
@@ -213,7 +203,7 @@ public class MessageHud
         Center = 2
     }
 
-    public static MessageHud instance { get; } = new();
+    public static MessageHud instance = new();
     public void ShowMessage(MessageType type, string text, int amount = 0, Sprite icon = null) => Console.WriteLine($"[{type}] {text}");
 }
 

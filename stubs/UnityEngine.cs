@@ -41,9 +41,7 @@ namespace UnityEngine
         public T GetComponent<T>() => gameObject.GetComponent<T>();
     }
 
-    public class MonoBehaviour : Component
-    {
-    }
+    public class MonoBehaviour : Component { }
 
     public class GameObject : Object
     {
@@ -97,14 +95,7 @@ namespace UnityEngine
     {
         private static readonly System.Random random = new();
 
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                double angle = random.NextDouble() * 2 * Math.PI, radius = Math.Sqrt(random.NextDouble());
-                return new Vector2((float)(radius * Math.Cos(angle)), (float)(radius * Math.Sin(angle)));
-            }
-        }
+        public static Vector2 insideUnitCircle => new(random.NextSingle() - 0.5f, random.NextSingle() - 0.5f);
     }
 
     public static class Mathf
@@ -113,9 +104,7 @@ namespace UnityEngine
         public static int FloorToInt(float value) => (int)Math.Floor(value);
     }
 
-    public class Sprite
-    {
-    }
+    public class Sprite { }
 
     public static class Time
     {
