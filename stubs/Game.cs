@@ -132,7 +132,7 @@ public class Beehive : MonoBehaviour
     public void UpdateBees()
     {
         ZDO zdo = m_nview.GetZDO();
-        int level = zdo.GetInt(ZDOVars.s_level);
+        int level = GetHoneyLevel();
         float product = level < m_maxHoney ? zdo.GetFloat(ZDOVars.s_product) + Time.time - m_lastTime : 0f;
         m_lastTime = Time.time;
         int units = (int)(product / m_secPerUnit);

@@ -111,6 +111,8 @@ public class PluginTests
         Assert.StartsWith("Beehive ( Honey x 2 )", hive.GetHoverText());
         SetLevel(50);
         Assert.StartsWith("Beehive\nHoney ( 3 / 4 )  [<color=orange>20:00</color>]", hive.GetHoverText());
+        SetHoney(4);
+        Assert.StartsWith("Beehive\nHoney ( 6 / 4 ) \n", hive.GetHoverText());
         GameObject ward = new("Ward");
         ward.AddComponent<PrivateArea>();
         Assert.Equal("Beehive\n$piece_noaccess", hive.GetHoverText());
@@ -126,11 +128,16 @@ public class PluginTests
         Assert.Equal(0, hive.GetHoneyLevel());
         Assert.Equal(1f, player.GetSkills().m_skillData[beeKeeping].m_accumulator);
         Plugin._queenBeeDropChance.Value = 100;
-        SetHoney(1);
+        SetHoney(3);
         Assert.Empty(Use());
-        Assert.Equal(1, hive.GetHoneyLevel());
+        Assert.Equal(4, hive.GetHoneyLevel());
         SetHoney(4);
         Assert.Equal(["QueenBee", "Honey", "Honey", "Honey", "Honey", "Honey", "Honey"], Use());
+        SetHoney(4);
+        GameObject ward = new("Ward");
+        ward.AddComponent<PrivateArea>();
+        Assert.Empty(Use());
+        Object.Destroy(ward);
     }
 
     [Fact]
@@ -157,10 +164,13 @@ public class PluginTests
         hive.UpdateBees();
         Assert.Equal(1200f, hive.m_secPerUnit);
         SetLevel(50);
+        SetHoney(2);
         Time.time += 1000f;
         hive.UpdateBees();
         Assert.Equal(900f, hive.m_secPerUnit);
+        Assert.Equal(4, hive.GetHoneyLevel());
         Player.m_localPlayer = null;
+        SetHoney(1);
         hive.m_secPerUnit = 500f;
         Time.time += 1000f;
         hive.UpdateBees();

@@ -13,6 +13,7 @@ namespace BeeKeeper.Patches;
 public class BeehivePatch
 {
     private static DateTime alreadyInteract = DateTime.MinValue;
+    private static bool updatingBees;
 
     private static readonly FieldInfo secPerUnit = AccessTools.Field(typeof(Beehive), "m_secPerUnit");
     private static readonly MethodInfo getSecPerUnit = AccessTools.Method(typeof(BeehivePatch), nameof(GetSecPerUnit));
@@ -65,8 +66,11 @@ public class BeehivePatch
 
     [HarmonyPatch(typeof(Beehive), nameof(Beehive.Interact))]
     [HarmonyPrefix]
-    private static void Interact_Prefix(ref Beehive __instance, Humanoid character)
+    private static bool Interact_Prefix(ref Beehive __instance, Humanoid character, ref bool __result)
     {
+        // This replaces the game's Interact, its ward check included.
+        __result = true;
+        if (!PrivateArea.CheckAccess(__instance.transform.position)) return false;
         if (__instance.GetHoneyLevel() > 0)
         {
             System.Random random = new();
@@ -77,7 +81,7 @@ public class BeehivePatch
             {
                 // A successful roll returns before extracting unless the hive is full, so on a
                 // partly filled hive no queen spawns and no honey is taken on that use.
-                if (__instance.GetHoneyLevel() < __instance.m_maxHoney) return;
+                if (__instance.m_nview.GetZDO().GetInt(ZDOVars.s_level) < __instance.m_maxHoney) return false;
                 GameObject queenbee = ObjectDB.instance.GetItemPrefab("QueenBee");
                 Vector2 circle = UnityEngine.Random.insideUnitCircle * 0.5f;
                 Vector3 position = __instance.m_spawnPoint.position + new Vector3(circle.x, 0.25f, circle.y);
@@ -89,36 +93,37 @@ public class BeehivePatch
             // Harvesting always raises the skill by one, without the interaction delay applied
             // below.
             character.m_nview.InvokeRPC("Bee Keeping IncreaseSkill", 1);
-            return;
+            return false;
         }
 
         if (!__instance.CheckBiome())
         {
             character.Message(MessageHud.MessageType.Center, __instance.m_areaText);
-            return;
+            return false;
         }
 
         if (!__instance.HaveFreeSpace())
         {
             character.Message(MessageHud.MessageType.Center, __instance.m_freespaceText);
-            return;
+            return false;
         }
 
         if (!EnvMan.instance.IsDaylight() && __instance.m_effectOnlyInDaylight)
         {
             character.Message(MessageHud.MessageType.Center, __instance.m_sleepText);
-            return;
+            return false;
         }
 
         character.Message(MessageHud.MessageType.Center, __instance.m_happyText);
 
         // Only the local player's checks count toward the skill, and at most once per configured
         // delay in seconds.
-        if (character != Player.m_localPlayer) return;
+        if (character != Player.m_localPlayer) return false;
 
-        if ((DateTime.Now - alreadyInteract).TotalSeconds < Plugin._interactDelayTime.Value) return;
+        if ((DateTime.Now - alreadyInteract).TotalSeconds < Plugin._interactDelayTime.Value) return false;
         alreadyInteract = DateTime.Now;
         character.m_nview.InvokeRPC("Bee Keeping IncreaseSkill", 1);
+        return false;
     }
 
     #endregion
@@ -138,6 +143,15 @@ public class BeehivePatch
 
         return codes.AsEnumerable();
     }
+
+    // The game stores the level it reads here, so it must read the level without the skill's share.
+    [HarmonyPrefix]
+    [HarmonyPatch(typeof(Beehive), nameof(Beehive.UpdateBees))]
+    private static void UpdateBees_Prefix() => updatingBees = true;
+
+    [HarmonyPostfix]
+    [HarmonyPatch(typeof(Beehive), nameof(Beehive.UpdateBees))]
+    private static void UpdateBees_Postfix() => updatingBees = false;
 
     [HarmonyPatch(typeof(Beehive), nameof(Beehive.RPC_Extract))]
     [HarmonyPostfix]
@@ -185,7 +199,7 @@ public class BeehivePatch
     [HarmonyPatch(typeof(Beehive), nameof(Beehive.GetHoneyLevel))]
     private static void GetHoneyLevel_Postfix(ref Beehive __instance, ref int __result)
     {
-        if (Player.m_localPlayer == null) return;
+        if (Player.m_localPlayer == null || updatingBees) return;
         float skillLevel = Player.m_localPlayer.GetSkillFactor("Bee Keeping");
         // Skill adds a floored share of the stored level, for example 4 stored at factor 0.6 gives
         // 4 + 2 = 6.
@@ -200,16 +214,15 @@ public class BeehivePatch
         string text = "";
         // Returns an empty string when full; otherwise the result has a leading space and
         // brackets.
-        if (beehive.GetHoneyLevel() == beehive.m_maxHoney)
+        if (beehive.m_nview.GetZDO().GetInt(ZDOVars.s_level) == beehive.m_maxHoney)
         {
             return text;
         }
 
         float product = beehive.m_nview.GetZDO().GetFloat(ZDOVars.s_product, 0.0f);
-        float seconds = beehive.m_secPerUnit - product;
+        float seconds = MathF.Round(beehive.m_secPerUnit - product);
         // Minutes wrap at 60, so times of an hour or more show only the leftover minutes.
         int minutes = Mathf.FloorToInt((int)(seconds / 60)) % 60;
-        // Rounding can give 60 seconds, for example 59.6 shows as 60.
         int secondsx = Convert.ToInt32(seconds % 60f);
         text = $"<color=orange>{minutes:00}:{secondsx:00}</color>";
 
