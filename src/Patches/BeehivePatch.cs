@@ -149,9 +149,9 @@ public class BeehivePatch
     [HarmonyPatch(typeof(Beehive), nameof(Beehive.UpdateBees))]
     private static void UpdateBees_Prefix() => updatingBees = true;
 
-    [HarmonyPostfix]
+    [HarmonyFinalizer]
     [HarmonyPatch(typeof(Beehive), nameof(Beehive.UpdateBees))]
-    private static void UpdateBees_Postfix() => updatingBees = false;
+    private static void UpdateBees_Finalizer() => updatingBees = false;
 
     [HarmonyPatch(typeof(Beehive), nameof(Beehive.RPC_Extract))]
     [HarmonyPostfix]
