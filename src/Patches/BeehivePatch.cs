@@ -12,7 +12,7 @@ namespace BeeKeeper.Patches;
 [HarmonyPatch]
 public class BeehivePatch
 {
-    private static DateTime alreadyInteract = DateTime.MinValue;
+    private static DateTime lastInteract = DateTime.MinValue;
     private static bool updatingBees;
 
     private static readonly FieldInfo secPerUnit = AccessTools.Field(typeof(Beehive), "m_secPerUnit");
@@ -120,8 +120,8 @@ public class BeehivePatch
         // delay in seconds.
         if (character != Player.m_localPlayer) return false;
 
-        if ((DateTime.Now - alreadyInteract).TotalSeconds < Plugin._interactDelayTime.Value) return false;
-        alreadyInteract = DateTime.Now;
+        if ((DateTime.Now - lastInteract).TotalSeconds < Plugin._interactDelayTime.Value) return false;
+        lastInteract = DateTime.Now;
         character.m_nview.InvokeRPC("Bee Keeping IncreaseSkill", 1);
         return false;
     }
@@ -223,8 +223,8 @@ public class BeehivePatch
         float seconds = MathF.Round(beehive.m_secPerUnit - product);
         // Minutes wrap at 60, so times of an hour or more show only the leftover minutes.
         int minutes = Mathf.FloorToInt((int)(seconds / 60)) % 60;
-        int secondsx = Convert.ToInt32(seconds % 60f);
-        text = $"<color=orange>{minutes:00}:{secondsx:00}</color>";
+        int secondsLeft = Convert.ToInt32(seconds % 60f);
+        text = $"<color=orange>{minutes:00}:{secondsLeft:00}</color>";
 
         return " [" + text + "]";
     }

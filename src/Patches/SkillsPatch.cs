@@ -17,8 +17,8 @@ public class SkillsPatch
         if (skillType != beeKeeper?.m_info.m_skill) return;
         try
         {
-            float nextLevel = beeKeeper.m_level;
-            switch (nextLevel)
+            float level = beeKeeper.m_level;
+            switch (level)
             {
                 // Level 100 is the maximum, so no progress is shown there.
                 case < 100f:
