@@ -141,7 +141,7 @@ public class BeehivePatch
             instruction.operand = getSecPerUnit;
         }
 
-        return codes.AsEnumerable();
+        return codes;
     }
 
     // The game stores the level it reads here, so it must read the level without the skill's share.
@@ -203,29 +203,26 @@ public class BeehivePatch
         float skillLevel = Player.m_localPlayer.GetSkillFactor("Bee Keeping");
         // Skill adds a floored share of the stored level, for example 4 stored at factor 0.6 gives
         // 4 + 2 = 6.
-        int honey = __result + Mathf.FloorToInt(__result * skillLevel);
-        __result = honey;
+        __result += Mathf.FloorToInt(__result * skillLevel);
     }
 
     #endregion
 
     private static string TimeLeft(Beehive beehive)
     {
-        string text = "";
         // Returns an empty string when full; otherwise the result has a leading space and
         // brackets.
         if (beehive.m_nview.GetZDO().GetInt(ZDOVars.s_level) == beehive.m_maxHoney)
         {
-            return text;
+            return "";
         }
 
         float product = beehive.m_nview.GetZDO().GetFloat(ZDOVars.s_product, 0.0f);
         float seconds = MathF.Round(beehive.m_secPerUnit - product);
         // Minutes wrap at 60, so times of an hour or more show only the leftover minutes.
-        int minutes = Mathf.FloorToInt((int)(seconds / 60)) % 60;
+        int minutes = (int)(seconds / 60) % 60;
         int secondsLeft = Convert.ToInt32(seconds % 60f);
-        text = $"<color=orange>{minutes:00}:{secondsLeft:00}</color>";
 
-        return " [" + text + "]";
+        return $" [<color=orange>{minutes:00}:{secondsLeft:00}</color>]";
     }
 }

@@ -15,8 +15,8 @@ namespace BeeKeeper.Utilities
         /// </summary>
         public static float tFloat(this float value, int digits)
         {
-            double mult = Math.Pow(10.0, (double)digits);
-            return (float)(Math.Truncate(mult * (double)value) / mult);
+            double mult = Math.Pow(10.0, digits);
+            return (float)(Math.Truncate(mult * value) / mult);
         }
     }
     public static class Logging
